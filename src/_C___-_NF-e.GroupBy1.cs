@@ -1,0 +1,4 @@
+namespace NF_e
+{
+    public delegate void AmbienteAlterado(string descricao);
+}
