@@ -203,8 +203,7 @@ namespace NF_e
                     }
                     ServiceNFe servico = new ServiceNFe();
                     servico.Url = urlBackup;
-                    // arquivoBackup is still empty on this path, because no backup file was found.
-                    protocoloAutorizacao = servico.ObterProtocoloAutorizacao(arquivoBackup);
+                    protocoloAutorizacao = servico.ObterProtocoloAutorizacao(Directory.Exists(pathBackup) ? Path.Combine(pathBackup, Path.GetFileName(pathNFe)) : pathBackup);
                 }
                 // With no protocol, construction ends here: _report stays null and RelatorioDANFE
                 // returns null.

@@ -946,8 +946,8 @@ namespace NF_e
                 }
 
                 // The file key for a number-range voiding request is built from the form fields,
-                // with the series padded to 3 digits and the numbers padded to 9.
-                string idInut = string.Format("{0}{1}{2}{3}{4}{5}", form.UF, form.Ano, form.CNPJ, form.Modelo, form.Serie.PadLeft(3, '0'), form.NumeroInicial.PadLeft(9, '0'), form.NumeroFinal.PadLeft(9, '0'));
+                // with the series padded to 3 digits and the first and last numbers padded to 9.
+                string idInut = string.Format("{0}{1}{2}{3}{4}{5}{6}", form.UF, form.Ano, form.CNPJ, form.Modelo, form.Serie.PadLeft(3, '0'), form.NumeroInicial.PadLeft(9, '0'), form.NumeroFinal.PadLeft(9, '0'));
                 string pathInutNF = string.Format("{0}{1}-ped-inu.xml", this.DiretorioResultado, idInut);
                 string pathRetInutNF = string.Format("{0}{1}-inu.xml", this.DiretorioResultado, idInut);
 

@@ -1,0 +1,67 @@
+using System;
+using System.Configuration;
+using System.Drawing.Printing;
+using Microsoft.Reporting.WinForms;
+
+namespace NF_e
+{
+    /// <summary>
+    /// Imprime uma página do DANFE na impressora configurada em ImpressoraPadrao (ou na impressora padrão).
+    /// </summary>
+    public class Imprimir : IDisposable
+    {
+        private PrintDocument documento;
+        private LocalReport relatorio;
+
+        /// <summary>
+        /// Imprime a página do relatório.
+        /// </summary>
+        /// <param name="relatorio">Relatório da página do DANFE</param>
+        /// <param name="continuacao">Verdadeiro da segunda página em diante</param>
+        public void ImprimirDANFE(LocalReport relatorio, bool continuacao)
+        {
+            if (relatorio == null)
+            {
+                throw new Exception("O DANFE não foi gerado e não será impresso.");
+            }
+
+            this.relatorio = relatorio;
+            this.documento = new PrintDocument();
+
+            string impressora = ConfigurationManager.AppSettings["ImpressoraPadrao"];
+            if (!string.IsNullOrEmpty(impressora))
+            {
+                this.documento.PrinterSettings.PrinterName = impressora;
+                if (!this.documento.PrinterSettings.IsValid)
+                {
+                    throw new Exception("A impressora \"" + impressora + "\" não está instalada. Selecione outra impressora.");
+                }
+            }
+            else if (PrinterSettings.InstalledPrinters.Count == 0 || !this.documento.PrinterSettings.IsValid)
+            {
+                throw new Exception("Nenhuma impressora está instalada. O DANFE não foi impresso.");
+            }
+
+            this.documento.DocumentName = continuacao ? "DANFE - continuação" : "DANFE";
+            this.documento.PrintController = new StandardPrintController();
+            this.documento.PrintPage += new PrintPageEventHandler(this.documento_PrintPage);
+            this.documento.Print();
+        }
+
+        private void documento_PrintPage(object sender, PrintPageEventArgs e)
+        {
+            this.relatorio.DesenharPagina(e.Graphics, e.PageBounds);
+            e.HasMorePages = false;
+        }
+
+        public void Dispose()
+        {
+            if (this.documento != null)
+            {
+                this.documento.Dispose();
+                this.documento = null;
+            }
+            this.relatorio = null;
+        }
+    }
+}

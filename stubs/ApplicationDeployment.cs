@@ -1,0 +1,29 @@
+// Stand-in for ClickOnce (System.Deployment.Application.ApplicationDeployment): Mono's
+// System.Deployment.dll is empty. The program is never network-deployed here.
+using System;
+
+namespace System.Deployment.Application
+{
+    public sealed class ApplicationDeployment
+    {
+        public static bool IsNetworkDeployed
+        {
+            get { return false; }
+        }
+
+        public static ApplicationDeployment CurrentDeployment
+        {
+            get { throw new InvalidDeploymentException("A aplicação não foi instalada por ClickOnce."); }
+        }
+
+        public Version CurrentVersion
+        {
+            get { return typeof(ApplicationDeployment).Assembly.GetName().Version; }
+        }
+    }
+
+    public class InvalidDeploymentException : SystemException
+    {
+        public InvalidDeploymentException(string message) : base(message) { }
+    }
+}

@@ -1,0 +1,58 @@
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+namespace NF_e.Testes
+{
+    public class InicioTestes
+    {
+        [Fact]
+        public void InicioCriaPastasPreencheSeletorEFechamentoGuardaConfigXml()
+        {
+            Apoio.Preparar();
+            Directory.Delete("/tmp/NF-e/Entrada", true);
+            Utilidades.SalvarConfiguracao(new DadosConfiguracao { _DadosConfiguracao = { new DadosConfiguracao._DadosConfiguracaoRow { Apelido = "Matriz" } } });
+
+            frmNFe form = Apoio.NovoFormulario();
+
+            Assert.True(Directory.Exists("/tmp/NF-e/Entrada"));
+            Assert.Equal(new object[] { "Matriz" }, Apoio.Campo<ComboBox>(form, "cpoSelecaoConfiguracao").Items.Cast<object>().ToArray());
+            float tamanho = Apoio.Campo<TextBox>(form, "txtLog").Font.Size;
+            Apoio.Chamar(form, "mnuAumentar_Click", null, null);
+            Assert.Equal(tamanho + 1, Apoio.Campo<TextBox>(form, "txtLog").Font.Size);
+            Apoio.Chamar(form, "mnuDiminuir_Click", null, null);
+            Assert.Equal(tamanho, Apoio.Campo<TextBox>(form, "txtLog").Font.Size);
+
+            form.Close();
+            XmlDocument config = new XmlDocument();
+            config.Load("/config.xml");
+            Assert.Equal(Apoio.NumeroSerieCertificado(), config.GetElementsByTagName("Certificado").Item(0).InnerText);
+            foreach (string chave in new[] { "DiretorioBackup", "ImpressoraPadrao", "WebServiceBackup" })
+                Assert.Equal(1, config.GetElementsByTagName(chave).Count);
+
+            // The next start fills an empty key from config.xml into the program's settings.
+            Apoio.DefinirConfig("Certificado", string.Empty);
+            Apoio.NovoFormulario().Close();
+            Assert.Equal(Apoio.NumeroSerieCertificado(), ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Certificado"].Value);
+        }
+
+        [Fact]
+        public void AssinarParaNaVerificacaoDeLicenca()
+        {
+            Apoio.Preparar();
+            frmNFe form = Apoio.NovoFormulario();
+            string path = Apoio.CriarNFe(1);
+            Apoio.Campo<TextBox>(form, "txtNFeAssinar").Text = path;
+
+            Apoio.Chamar(form, "btnAssinar_Click", null, null);
+
+            Assert.Contains("NF-e não foi assinada.", Apoio.Log(form));
+            Assert.True(File.Exists(path));
+            Assert.Empty(Directory.GetFiles("/tmp/NF-e/Saida"));
+            form.Close();
+        }
+    }
+}
