@@ -31,8 +31,15 @@ namespace NF_e
             string impressora = ConfigurationManager.AppSettings["ImpressoraPadrao"];
             if (!string.IsNullOrEmpty(impressora))
             {
-                this.documento.PrinterSettings.PrinterName = impressora;
-                if (!this.documento.PrinterSettings.IsValid)
+                // Under Mono, naming a printer that is not installed throws NullReferenceException,
+                // so the installed list is checked first.
+                bool instalada = false;
+                foreach (string nome in PrinterSettings.InstalledPrinters)
+                {
+                    if (nome == impressora) instalada = true;
+                }
+                if (instalada) this.documento.PrinterSettings.PrinterName = impressora;
+                if (!instalada || !this.documento.PrinterSettings.IsValid)
                 {
                     throw new Exception("A impressora \"" + impressora + "\" não está instalada. Selecione outra impressora.");
                 }

@@ -54,6 +54,11 @@ namespace NF_e.Testes
                 if (Directory.Exists(pasta)) Directory.Delete(pasta, true);
                 Directory.CreateDirectory(pasta);
             }
+            if (Directory.Exists(PastaServidor))
+            {
+                foreach (string pasta in Directory.GetDirectories(PastaServidor)) Directory.Delete(pasta, true);
+                foreach (string arquivo in Directory.GetFiles(PastaServidor)) File.Delete(arquivo);
+            }
             Directory.CreateDirectory(Pasta("DiretorioSchema"));
             foreach (string xsd in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schemas")))
                 File.Copy(xsd, Pasta("DiretorioSchema") + Path.GetFileName(xsd), true);
@@ -119,6 +124,16 @@ namespace NF_e.Testes
             return (bool)Chamar(form, "ValidarXML");
         }
 
+        /// <summary>Transmitir from the step after the licence check, as btnTransmitir_Click goes on.</summary>
+        public static void Transmitir(frmNFe form)
+        {
+            if ((bool)Chamar(form, "PermitidoTransferir") && (bool)Chamar(form, "ValidarXML"))
+            {
+                Chamar(form, "VerificarXMLRejeitados");
+                Chamar(form, "TransmitirXML");
+            }
+        }
+
         public static object Chamar(object alvo, string metodo, params object[] argumentos)
         {
             MethodInfo info = alvo.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)
@@ -154,11 +169,16 @@ namespace NF_e.Testes
         /// </summary>
         public static void AoAbrir<T>(Action<T> acao) where T : Form
         {
+            AoAbrir(f => f is T, f => acao((T)f));
+        }
+
+        private static void AoAbrir(Func<Form, bool> procurada, Action<Form> acao)
+        {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;
             timer.Tick += (s, e) =>
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && procurada(f));
                 if (form == null) return;
                 timer.Stop();
                 timer.Dispose();
@@ -171,15 +191,9 @@ namespace NF_e.Testes
         public static StringBuilder AoAbrirMensagem()
         {
             StringBuilder texto = new StringBuilder();
-            AoAbrir<Form>(f =>
+            AoAbrir(f => f.GetType().Name == "MessageBoxForm", f =>
             {
-                if (f.GetType().Name != "MessageBoxForm")
-                {
-                    AoAbrirMensagem();
-                    return;
-                }
-                FieldInfo campo = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
-                texto.Append(campo != null ? campo.GetValue(f) : f.Text);
+                texto.Append(f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f));
                 f.Close();
             });
             return texto;
@@ -257,6 +271,22 @@ namespace NF_e.Testes
 
             string path = Pasta("DiretorioEntrada") + "nfe" + nNF + ".xml";
             File.WriteAllText(path, xml, new UTF8Encoding(false));
+            return path;
+        }
+
+        /// <summary>
+        /// The authorised copy (nfeProc) of a note, with a protocol as the SEFAZ gives it, written
+        /// to pasta under the note's file name.
+        /// </summary>
+        public static string CriarNFeProc(string pathNFe, string pasta)
+        {
+            string nfe = File.ReadAllText(pathNFe);
+            nfe = nfe.Substring(nfe.IndexOf("<NFe"));
+            string chave = nfe.Substring(nfe.IndexOf("Id=\"NFe") + 8, 44);
+            string path = Path.Combine(pasta, Path.GetFileName(pathNFe));
+            File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">" + nfe +
+                "<protNFe versao=\"2.00\"><infProt><tpAmb>2</tpAmb><verAplic>1</verAplic><chNFe>" + chave + "</chNFe><dhRecbto>2026-12-14T10:20:30</dhRecbto>" +
+                "<nProt>135260000000001</nProt><digVal>x</digVal><cStat>100</cStat><xMotivo>Autorizado o uso da NF-e</xMotivo></infProt></protNFe></nfeProc>", new UTF8Encoding(false));
             return path;
         }
 
