@@ -28,7 +28,9 @@ namespace NF_e
             this.relatorio = relatorio;
             this.documento = new PrintDocument();
 
-            string impressora = ConfigurationManager.AppSettings["ImpressoraPadrao"];
+            // Read from the saved settings: Mono's RefreshSection does not reload AppSettings, so a
+            // printer chosen in Selecionar Impressora would otherwise apply only after a restart.
+            string impressora = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ImpressoraPadrao"].Value;
             if (!string.IsNullOrEmpty(impressora))
             {
                 // Under Mono, naming a printer that is not installed throws NullReferenceException,

@@ -34,6 +34,14 @@ namespace NF_e.Testes
         {
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-BR");
             AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (smtp != null && !smtp.HasExited) smtp.Kill(); };
+            // Mono's System.Web.Services puts its own configuration system in place at the first web-service
+            // proxy; in the test host that one doesn't read this assembly's settings, so the first proxy is
+            // made here and the usual configuration system is put back for good.
+            FieldInfo campo = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            string entrada = ConfigurationManager.AppSettings["DiretorioEntrada"];
+            object sistema = campo.GetValue(null);
+            new NF_e.backup.ServiceNFe().Dispose();
+            campo.SetValue(null, sistema);
         }
 
         public static string Pasta(string chave)
@@ -234,9 +242,9 @@ namespace NF_e.Testes
         /// its path. extras are tags for the program (pathBackup, smtp, destEmail, ...), placed
         /// under the root, that the signing step removes.
         /// </summary>
-        public static string CriarNFe(int nNF, string serie = "1", string tpEmis = "1", int itens = 1, string extras = "", string tpNF = "1", string cNF = null)
+        public static string CriarNFe(int nNF, string serie = "1", string tpEmis = "1", int itens = 1, string extras = "", string tpNF = "1", string cNF = null, DateTime? dataEmissao = null)
         {
-            DateTime emissao = DateTime.Today;
+            DateTime emissao = dataEmissao ?? DateTime.Today;
             cNF = cNF ?? (++sequencia % 100000000).ToString("00000000");
             string chave = "35" + emissao.ToString("yyMM") + CNPJEmitente + "55" + serie.PadLeft(3, '0') + nNF.ToString("000000000") + tpEmis + cNF;
             chave += DigitoVerificador(chave);
