@@ -788,6 +788,8 @@ namespace NF_e
 
             message.Subject = string.Format("Nota Fiscal Eletrônica {0}-{1} {4} pela {2} em {3:dd/MM/yyyy}", numeroNF, serie, nomeEmitente, dataEmissao, cancelada ? "cancelada" : "emitida");
             message.SubjectEncoding = System.Text.Encoding.UTF8;
+            // Mono's SmtpClient cannot send attachments with a null body (.NET reads it as empty).
+            message.Body = string.Empty;
 
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             Byte[] msgBytes = encoding.GetBytes(documentoProcessado.InnerXml);

@@ -216,7 +216,10 @@ namespace NF_e.Testes
         /// <summary>Debian's aiosmtpd receiving on 127.0.0.1:2525 (the port in App.config) into a maildir.</summary>
         public static string IniciarSmtp()
         {
-            if (Directory.Exists(PastaCorreio)) Directory.Delete(PastaCorreio, true);
+            // The maildir is emptied, not removed: a receiver left by an earlier run may still write into it.
+            foreach (string pasta in new[] { "new", "cur" })
+                if (Directory.Exists(Path.Combine(PastaCorreio, pasta)))
+                    foreach (string arquivo in Directory.GetFiles(Path.Combine(PastaCorreio, pasta))) File.Delete(arquivo);
             if (smtp == null || smtp.HasExited)
             {
                 smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox " + PastaCorreio) { UseShellExecute = false });
