@@ -195,6 +195,21 @@ namespace NF_e.Testes
             timer.Start();
         }
 
+        /// <summary>Picks the file in the next open-file dialog (Mono draws it as a form of its own).</summary>
+        public static void AoAbrirArquivo(string path)
+        {
+            AoAbrir(f => f.GetType().Name == "DialogForm", f =>
+            {
+                Controles(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                Controles(f).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+            });
+        }
+
+        public static Control[] Controles(Control pai)
+        {
+            return pai.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controles(c))).ToArray();
+        }
+
         /// <summary>Closes the next message box and hands back its text.</summary>
         public static StringBuilder AoAbrirMensagem()
         {
@@ -293,12 +308,19 @@ namespace NF_e.Testes
         {
             string nfe = File.ReadAllText(pathNFe);
             nfe = nfe.Substring(nfe.IndexOf("<NFe"));
-            string chave = nfe.Substring(nfe.IndexOf("Id=\"NFe") + 8, 44);
+            string chave = Chave(pathNFe);
             string path = Path.Combine(pasta, Path.GetFileName(pathNFe));
             File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"UTF-8\"?><nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"2.00\">" + nfe +
                 "<protNFe versao=\"2.00\"><infProt><tpAmb>2</tpAmb><verAplic>1</verAplic><chNFe>" + chave + "</chNFe><dhRecbto>2026-12-14T10:20:30</dhRecbto>" +
                 "<nProt>135260000000001</nProt><digVal>x</digVal><cStat>100</cStat><xMotivo>Autorizado o uso da NF-e</xMotivo></infProt></protNFe></nfeProc>", new UTF8Encoding(false));
             return path;
+        }
+
+        /// <summary>The access key of a note (its infNFe Id less "NFe").</summary>
+        public static string Chave(string path)
+        {
+            string xml = File.ReadAllText(path);
+            return xml.Substring(xml.IndexOf("Id=\"NFe") + 7, 44);
         }
 
         public static string DigitoVerificador(string chave43)

@@ -52,7 +52,7 @@ namespace NF_e.Testes
             frmNFe form = NotaComBackup(70);
             string texto = TextoImpresso(() => Apoio.Chamar(form, "btnImprimir_Click", null, null));
 
-            string chaveNFe = File.ReadAllText("/tmp/NF-e/Saida/nfe70.xml").Split('"').First(s => s.StartsWith("NFe3")).Substring(3);
+            string chaveNFe = Apoio.Chave("/tmp/NF-e/Saida/nfe70.xml");
             Assert.Contains(string.Join(" ", Enumerable.Range(0, 11).Select(i => chaveNFe.Substring(i * 4, 4))), texto);
             Assert.Contains("11.222.333/0001-81", texto);
             Assert.Contains("ValorTotalNota: 10,00", texto);
@@ -94,15 +94,11 @@ namespace NF_e.Testes
             Assert.DoesNotContain("numero 11", folha2);
 
             int folhas = 0;
-            Apoio.AoAbrir<frmDANFE>(f => { folhas = Controles(f).OfType<ReportViewer>().Count(v => v.LocalReport.ObterParametros().Length > 0); f.Close(); });
+            Apoio.AoAbrir<frmDANFE>(f => { folhas = Apoio.Controles(f).OfType<ReportViewer>().Count(v => v.LocalReport.ObterParametros().Length > 0); f.Close(); });
             Apoio.Chamar(form, "mnuVisualizarDANFE_Click", null, null);
             Assert.Equal(2, folhas);
             form.Close();
         }
 
-        private static Control[] Controles(Control pai)
-        {
-            return pai.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Controles(c))).ToArray();
-        }
     }
 }

@@ -47,7 +47,7 @@ namespace NF_e.Testes
             Assert.Matches(@"(?m)^Cc: <?frete@transporte\.com\.br", mensagem);
             Assert.Matches(@"(?m)^X-RcptTo: .*nfe@emitente\.com\.br", mensagem);
             Assert.Equal("Nota Fiscal Eletrônica 80-1 emitida pela Emitente de Teste Ltda em " + DateTime.Today.ToString("dd/MM/yyyy"), Assunto(mensagem));
-            string chave = File.ReadAllText("/tmp/NF-e/Backup/nfe80.xml").Split('"').First(s => s.StartsWith("NFe3")).Substring(3);
+            string chave = Apoio.Chave("/tmp/NF-e/Backup/nfe80.xml");
             Assert.Contains(chave + "-procNFe.xml", mensagem);
             Assert.Contains("nfe80_pagina1.pdf", mensagem);
             form.Close();

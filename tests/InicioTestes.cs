@@ -40,18 +40,53 @@ namespace NF_e.Testes
         }
 
         [Fact]
-        public void AssinarParaNaVerificacaoDeLicenca()
+        public void AbrirNFeSelecionaONotaParaAssinar()
         {
             Apoio.Preparar();
             frmNFe form = Apoio.NovoFormulario();
             string path = Apoio.CriarNFe(1);
+            Apoio.AoAbrirArquivo(path);
+
+            Apoio.Chamar(form, "btnAbrirNFe_Click", null, null);
+
+            Assert.Equal(path, Apoio.Campo<TextBox>(form, "txtNFeAssinar").Text);
+            Assert.Contains("NF-e a assinar selecionada.", Apoio.Log(form));
+            form.Close();
+        }
+
+        [Fact]
+        public void CadaTarefaParaNaVerificacaoDeLicencaComSuaMensagem()
+        {
+            Apoio.Preparar();
+            frmNFe form = Apoio.NovoFormulario();
+            string path = Apoio.CriarNFe(2);
             Apoio.Campo<TextBox>(form, "txtNFeAssinar").Text = path;
-
             Apoio.Chamar(form, "btnAssinar_Click", null, null);
-
             Assert.Contains("NF-e não foi assinada.", Apoio.Log(form));
             Assert.True(File.Exists(path));
             Assert.Empty(Directory.GetFiles("/tmp/NF-e/Saida"));
+
+            File.Copy(path, "/tmp/NF-e/Saida/nfe2.xml");
+            Apoio.Campo<TextBox>(form, "txtNFeAssinada").Text = "/tmp/NF-e/Saida/nfe2.xml";
+            Apoio.DefinirCampo(form, "pathBackup", "/tmp/NF-e/Backup");
+            Apoio.DefinirCampo(form, "smtp", "127.0.0.1");
+            Apoio.DefinirCampo(form, "email", "nfe@emitente.com.br");
+            Apoio.Chamar(form, "btnTransmitir_Click", null, null);
+            Assert.Contains("A transferência não foi concluída.", Apoio.Log(form));
+            Apoio.Chamar(form, "mnuCancelar_Click", null, null);
+            Assert.Contains("O cancelamento da NF-e não foi realizado.", Apoio.Log(form));
+            Apoio.Chamar(form, "mnuBackupNFeAutorizada_Click", null, null);
+            Assert.Contains("O backup da NF-e não será realizado.", Apoio.Log(form));
+            Apoio.Chamar(form, "mnuBackupNFeCancelada_Click", null, null);
+            Assert.Contains("O backup da NF-e cancelada não será realizado.", Apoio.Log(form));
+            Apoio.Chamar(form, "mnuImprimirDANFEContigencia_Click", null, null);
+            Assert.Contains("A impressão do DANFE de contingência não será realizada.", Apoio.Log(form));
+            Assert.Empty(Directory.GetFiles("/tmp/NF-e/Resultado"));
+
+            Apoio.DefinirConfig("DiretorioBackup", "/tmp/NF-e/Backup");
+            Apoio.AoAbrirArquivo(Apoio.CriarNFeProc(path, "/tmp/NF-e/Backup"));
+            Apoio.Chamar(form, "mnuReimprimirDANFE_Click", null, null);
+            Assert.Contains("A reimpressão do DANFE não será realizada.", Apoio.Log(form));
             form.Close();
         }
     }

@@ -80,6 +80,15 @@ namespace NF_e.Testes
             Assert.Equal("procCancNFe", procCanc.DocumentElement.Name);
             Assert.Equal(1, procCanc.GetElementsByTagName("Signature").Count);
             Assert.Equal("101", procCanc.GetElementsByTagName("cStat").Item(0).InnerText);
+
+            // Backup NF-e > Cancelada, from the step after the licence check: the note is now 101.
+            string chave = Apoio.Chave("/tmp/NF-e/Saida/nfe22.xml");
+            NFe.Consultar.ConsultarNFe(chave, "/tmp/NF-e/Schemas/", "35");
+            Assert.Equal("101", NFe.Consultar.CodigoStatus);
+            Directory.CreateDirectory("/tmp/NF-e/Backup/Canceladas");
+            Apoio.DefinirCampo(form, "pathBackup", "/tmp/NF-e/Backup/Canceladas");
+            Apoio.Chamar(form, "BackupCancelada", chave, "NFE22-CANCELADA.XML");
+            Assert.True(File.Exists("/tmp/NF-e/Backup/Canceladas/NFE22-CANCELADA.XML"));
             form.Close();
         }
 
