@@ -8,6 +8,7 @@ dotnet build src/NF-e.csproj -o build/NF-e >/dev/null
 dotnet build stubs/Servidor/Servidor.csproj -o build/Servidor >/dev/null
 mkdir -p /tmp/NF-e/Schemas && cp src/Schemas/*.xsd /tmp/NF-e/Schemas/
 pgrep -x cupsd >/dev/null || cupsd
+for i in $(seq 30); do lpstat -r >/dev/null 2>&1 && break; sleep 0.5; done
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -P /usr/share/ppd/cups-pdf/CUPS-PDF_opt.ppd -E
 lpadmin -d PDF
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox /tmp/NF-e-correio &
