@@ -36,20 +36,22 @@ namespace NF_e.Testes
         }
 
         [Fact]
-        public void AssinaturaSemCertificadoEValidacaoSemElementoObrigatorio()
+        public void ValidacaoSemElementoObrigatorioEAssinaturaSemCertificado()
         {
             Apoio.Preparar();
             frmNFe form = Apoio.NovoFormulario();
-            Apoio.DefinirConfig("Certificado", "00FF00FF");
-            Assert.False(Apoio.Assinar(form, Apoio.CriarNFe(8)));
-            Assert.Contains("Certificado digital não encontrado", Apoio.Log(form));
 
             // A signed note missing natOp is rejected by the schema, with the reason in the log.
-            Apoio.DefinirConfig("Certificado", Apoio.NumeroSerieCertificado());
             string path = Apoio.CriarNFe(9);
             File.WriteAllText(path, File.ReadAllText(path).Replace("<natOp>Venda de mercadoria</natOp>", ""));
             Assert.False(Apoio.Assinar(form, path));
             Assert.Contains("natOp", Apoio.Log(form));
+
+            // Without the certificate nothing is signed, and no earlier signed document is left behind.
+            Apoio.DefinirConfig("Certificado", "00FF00FF");
+            Assert.False(Apoio.Assinar(form, Apoio.CriarNFe(8)));
+            Assert.Contains("Certificado digital não encontrado", Apoio.Log(form));
+            Assert.Null(NFe.AssinarXML.XMLAssinado);
             form.Close();
         }
 
