@@ -33,9 +33,13 @@ namespace NF_e.Testes
             foreach (string chave in new[] { "DiretorioBackup", "ImpressoraPadrao", "WebServiceBackup" })
                 Assert.Equal(1, config.GetElementsByTagName(chave).Count);
 
-            // The next start fills an empty key from config.xml into the program's settings.
+            // The next start fills an empty key from config.xml into the program's settings, and with
+            // VerificarPendencias it opens Pendências, which says no backup is configured.
             Apoio.DefinirConfig("Certificado", string.Empty);
+            Apoio.DefinirConfig("VerificarPendencias", "true");
+            var mensagem = Apoio.AoAbrirMensagem();
             Apoio.NovoFormulario().Close();
+            Assert.Contains("A verificação de pendências foi cancelada.", mensagem.ToString());
             Assert.Equal(Apoio.NumeroSerieCertificado(), ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Certificado"].Value);
         }
 
