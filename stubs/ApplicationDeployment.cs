@@ -13,17 +13,12 @@ namespace System.Deployment.Application
 
         public static ApplicationDeployment CurrentDeployment
         {
-            get { throw new InvalidDeploymentException("A aplicação não foi instalada por ClickOnce."); }
+            get { return new ApplicationDeployment(); }
         }
 
         public Version CurrentVersion
         {
             get { return typeof(ApplicationDeployment).Assembly.GetName().Version; }
         }
-    }
-
-    public class InvalidDeploymentException : SystemException
-    {
-        public InvalidDeploymentException(string message) : base(message) { }
     }
 }
