@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -28,12 +27,10 @@ namespace NF_e.Testes
         public const string UrlServidor = "http://127.0.0.1:8790/ServiceNFe.asmx";
         private static int sequencia = new Random().Next(1000000);
         private static System.Net.HttpListener servidor;
-        private static Process smtp;
 
         static Apoio()
         {
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("pt-BR");
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (smtp != null && !smtp.HasExited) smtp.Kill(); };
             // Mono's System.Web.Services puts its own configuration system in place at the first web-service
             // proxy; in the test host that one doesn't read this assembly's settings, so the first proxy is
             // made here and the usual configuration system is put back for good.
@@ -228,18 +225,12 @@ namespace NF_e.Testes
                 servidor = Servidor.Servidor.Iniciar(8790, PastaServidor);
         }
 
-        /// <summary>Debian's aiosmtpd receiving on 127.0.0.1:2525 (the port in App.config) into a maildir.</summary>
-        public static string IniciarSmtp()
+        /// <summary>Empties the maildir of the SMTP receiver (127.0.0.1:2525, the port in App.config) that tests/executar.sh runs.</summary>
+        public static string EsvaziarCorreio()
         {
-            // The maildir is emptied, not removed: a receiver left by an earlier run may still write into it.
             foreach (string pasta in new[] { "new", "cur" })
                 if (Directory.Exists(Path.Combine(PastaCorreio, pasta)))
                     foreach (string arquivo in Directory.GetFiles(Path.Combine(PastaCorreio, pasta))) File.Delete(arquivo);
-            if (smtp == null || smtp.HasExited)
-            {
-                smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox " + PastaCorreio) { UseShellExecute = false });
-                Thread.Sleep(1500);
-            }
             return PastaCorreio;
         }
 

@@ -38,7 +38,7 @@ namespace NF_e.Testes
         [Fact]
         public void BackupDaNotaAutorizadaEnviaEmailComXmlEDanfe()
         {
-            string correio = Apoio.IniciarSmtp();
+            string correio = Apoio.EsvaziarCorreio();
             frmNFe form = Autorizar(80, Tags + "<destEmail>compras@destino.com.br</destEmail><transpEmail>frete@transporte.com.br</transpEmail>");
 
             Assert.True(Apoio.Esperar(() => Apoio.Log(form).Contains("A NF-e foi enviada para o destinatário. (80-1)")));
@@ -56,7 +56,7 @@ namespace NF_e.Testes
         [Fact]
         public void SemSmtpNadaEnviaESemDestinatarioVaiAoRemetente()
         {
-            string correio = Apoio.IniciarSmtp();
+            string correio = Apoio.EsvaziarCorreio();
             frmNFe form = Autorizar(81, "<pathBackup>/tmp/NF-e/Backup</pathBackup>");
             Assert.True(File.Exists("/tmp/NF-e/Backup/nfe81.xml"));
             form.Close();
