@@ -177,7 +177,7 @@ namespace NF_e.Testes
             AoAbrir(f => f is T, f => acao((T)f));
         }
 
-        private static void AoAbrir(Func<Form, bool> procurada, Action<Form> acao)
+        public static void AoAbrir(Func<Form, bool> procurada, Action<Form> acao)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
             timer.Interval = 50;

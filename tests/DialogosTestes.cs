@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -73,6 +74,32 @@ namespace NF_e.Testes
             Apoio.Chamar(form, "mnuSelecionarImpressora_Click", null, null);
             Assert.Equal("PDF", ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ImpressoraPadrao"].Value);
             form.Close();
+        }
+
+        [Fact]
+        public void CertificadoEscolhidoGravaONumeroDeSerieECancelarNadaMuda()
+        {
+            Apoio.Preparar();
+            Apoio.DefinirConfig("Certificado", string.Empty);
+            frmNFe form = Apoio.NovoFormulario();
+            Func<Form, bool> seletor = f => f.Text == "Certificado(s) Digital(is) disponível(is)";
+            Apoio.AoAbrir(seletor, f => Apoio.Controles(f).OfType<Button>().First(b => b.Text == "Cancelar").PerformClick());
+            Apoio.Chamar(form, "mnuSelecionarCertificado_Click", null, null);
+            Assert.Equal(string.Empty, Certificado());
+
+            Apoio.AoAbrir(seletor, f =>
+            {
+                Apoio.Controles(f).OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "NF-e Teste").Selected = true;
+                Apoio.Controles(f).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+            });
+            Apoio.Chamar(form, "mnuSelecionarCertificado_Click", null, null);
+            Assert.Equal(Apoio.NumeroSerieCertificado(), Certificado());
+            form.Close();
+        }
+
+        private static string Certificado()
+        {
+            return ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["Certificado"].Value;
         }
     }
 }
