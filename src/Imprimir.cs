@@ -1,6 +1,8 @@
 using System;
 using System.Configuration;
+using System.Drawing;
 using System.Drawing.Printing;
+using System.IO;
 using Microsoft.Reporting.WinForms;
 
 namespace NF_e
@@ -11,7 +13,21 @@ namespace NF_e
     public class Imprimir : IDisposable
     {
         private PrintDocument documento;
-        private LocalReport relatorio;
+        private Image pagina;
+
+        /// <summary>
+        /// Página do relatório como imagem PNG de 300 dpi (formato "Image" do Report Viewer), para
+        /// impressão e visualização.
+        /// </summary>
+        public static Image RenderizarPagina(LocalReport relatorio)
+        {
+            string mimeType, encoding, extensao;
+            string[] streams;
+            Warning[] avisos;
+            byte[] png = relatorio.Render("Image", "<DeviceInfo><OutputFormat>PNG</OutputFormat><DpiX>300</DpiX><DpiY>300</DpiY></DeviceInfo>",
+                out mimeType, out encoding, out extensao, out streams, out avisos);
+            return new Bitmap(new MemoryStream(png));
+        }
 
         /// <summary>
         /// Imprime a página do relatório.
@@ -25,7 +41,7 @@ namespace NF_e
                 throw new Exception("O DANFE não foi gerado e não será impresso.");
             }
 
-            this.relatorio = relatorio;
+            this.pagina = RenderizarPagina(relatorio);
             this.documento = new PrintDocument();
 
             // Read from the saved settings: Mono's RefreshSection does not reload AppSettings, so a
@@ -59,7 +75,7 @@ namespace NF_e
 
         private void documento_PrintPage(object sender, PrintPageEventArgs e)
         {
-            this.relatorio.DesenharPagina(e.Graphics, e.PageBounds);
+            e.Graphics.DrawImage(this.pagina, e.PageBounds);
             e.HasMorePages = false;
         }
 
@@ -70,7 +86,11 @@ namespace NF_e
                 this.documento.Dispose();
                 this.documento = null;
             }
-            this.relatorio = null;
+            if (this.pagina != null)
+            {
+                this.pagina.Dispose();
+                this.pagina = null;
+            }
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Microsoft.Reporting.WinForms;
 
 namespace NF_e
 {
@@ -39,14 +38,12 @@ namespace NF_e
                     }
                     else
                     {
-                        ReportViewer visualizador = new ReportViewer();
-                        visualizador.Dock = DockStyle.Fill;
-                        visualizador.LocalReport.ReportEmbeddedResource = danfe.RelatorioDANFE.ReportEmbeddedResource;
-                        visualizador.LocalReport.ReportPath = danfe.RelatorioDANFE.ReportPath;
-                        visualizador.LocalReport.EnableExternalImages = danfe.RelatorioDANFE.EnableExternalImages;
-                        visualizador.LocalReport.SetParameters(danfe.RelatorioDANFE.ObterParametros());
-                        folha.Controls.Add(visualizador);
-                        visualizador.RefreshReport();
+                        PictureBox pagina = new PictureBox();
+                        pagina.BackColor = Color.Gray;
+                        pagina.Dock = DockStyle.Fill;
+                        pagina.SizeMode = PictureBoxSizeMode.Zoom;
+                        pagina.Image = Imprimir.RenderizarPagina(danfe.RelatorioDANFE);
+                        folha.Controls.Add(pagina);
                     }
                     this.tabFolhas.TabPages.Add(folha);
                 }

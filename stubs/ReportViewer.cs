@@ -1,8 +1,9 @@
 // Stand-in for Microsoft Report Viewer (Microsoft.Reporting.WinForms: LocalReport, ReportParameter,
-// ReportViewer), which NuGet does not serve here. The .rdlc layouts the real one would load are not
+// Warning), which NuGet does not serve here. The .rdlc layouts the real one would load are not
 // written: this stand-in lays out the parameters it was given as "Name: value" lines (in order, in
 // two columns, small Helvetica) below the images named by its file:// parameters (logo, barcodes),
-// renders that page as a real PDF (Render "PDF") and draws it on a Graphics (printing, viewer).
+// and renders that page as a real PDF (Render "PDF") or as a PNG image at the DeviceInfo's
+// DpiX/DpiY (Render "Image", OutputFormat PNG; printing, viewer).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -12,7 +13,7 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Text;
-using System.Windows.Forms;
+using System.Xml;
 
 namespace Microsoft.Reporting.WinForms
 {
@@ -90,40 +91,66 @@ namespace Microsoft.Reporting.WinForms
             this.pagina = null;
         }
 
-        /// <summary>
-        /// Parâmetros definidos, na ordem em que foram informados (para copiá-los para um ReportViewer).
-        /// </summary>
-        public ReportParameter[] ObterParametros()
-        {
-            return this.parametros.ToArray();
-        }
-
         public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding,
             out string fileNameExtension, out string[] streams, out Warning[] warnings)
         {
-            if (format == null || format.ToUpperInvariant() != "PDF")
-            {
-                throw new NotSupportedException("Formato de relatório não suportado: " + format);
-            }
-            mimeType = "application/pdf";
+            string formato = (format ?? string.Empty).ToUpperInvariant();
             encoding = null;
-            fileNameExtension = "pdf";
             streams = new string[0];
             warnings = new Warning[0];
-            return this.GerarPDF(this.Diagramar());
+            if (formato == "PDF")
+            {
+                mimeType = "application/pdf";
+                fileNameExtension = "pdf";
+                return this.GerarPDF(this.Diagramar());
+            }
+            if (formato == "IMAGE" && LerDeviceInfo(deviceInfo, "OutputFormat", "PNG").ToUpperInvariant() == "PNG")
+            {
+                mimeType = "image/png";
+                fileNameExtension = "png";
+                return this.GerarPNG(this.Diagramar(), float.Parse(LerDeviceInfo(deviceInfo, "DpiX", "96"), CultureInfo.InvariantCulture),
+                    float.Parse(LerDeviceInfo(deviceInfo, "DpiY", "96"), CultureInfo.InvariantCulture));
+            }
+            throw new NotSupportedException("Formato de relatório não suportado: " + format);
         }
 
         /// <summary>
-        /// Desenha a página do relatório na área informada (em unidades da página do Graphics),
-        /// mantendo a proporção da folha A4.
+        /// Valor de uma configuração do DeviceInfo (XML), ou o padrão quando ela não é informada.
         /// </summary>
-        public void DesenharPagina(Graphics g, RectangleF area)
+        private static string LerDeviceInfo(string deviceInfo, string nome, string padrao)
         {
-            Pagina pagina = this.Diagramar();
-            float escala = Math.Min(area.Width / LarguraPagina, area.Height / AlturaPagina);
-            GraphicsState estado = g.Save();
-            g.TranslateTransform(area.X, area.Y);
-            g.ScaleTransform(escala, escala);
+            if (string.IsNullOrEmpty(deviceInfo)) return padrao;
+            XmlDocument documento = new XmlDocument();
+            documento.LoadXml(deviceInfo);
+            XmlElement elemento = documento.DocumentElement[nome];
+            return elemento != null ? elemento.InnerText.Trim() : padrao;
+        }
+
+        /// <summary>
+        /// Desenha a página numa imagem PNG de uma folha A4 na resolução informada (pontos por polegada).
+        /// </summary>
+        private byte[] GerarPNG(Pagina pagina, float dpiX, float dpiY)
+        {
+            using (Bitmap imagem = new Bitmap((int)Math.Round(LarguraPagina * dpiX / 72f), (int)Math.Round(AlturaPagina * dpiY / 72f), PixelFormat.Format24bppRgb))
+            {
+                imagem.SetResolution(dpiX, dpiY);
+                using (Graphics g = Graphics.FromImage(imagem))
+                {
+                    g.Clear(Color.White);
+                    g.ScaleTransform(dpiX / 72f, dpiY / 72f);
+                    DesenharFolha(g, pagina);
+                }
+                MemoryStream png = new MemoryStream();
+                imagem.Save(png, ImageFormat.Png);
+                return png.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// Desenha a página no Graphics, em pontos.
+        /// </summary>
+        private static void DesenharFolha(Graphics g, Pagina pagina)
+        {
             g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
             foreach (ItemImagem imagem in pagina.Imagens)
@@ -149,7 +176,6 @@ namespace Microsoft.Reporting.WinForms
                     g.DrawString(texto.Texto, fonte, Brushes.Black, texto.X, texto.Y, formato);
                 }
             }
-            g.Restore(estado);
         }
 
         private class ItemTexto
@@ -444,38 +470,6 @@ namespace Microsoft.Reporting.WinForms
             byte[] bytes = new byte[texto.Length];
             for (int i = 0; i < texto.Length; i++) bytes[i] = (byte)texto[i];
             destino.Write(bytes, 0, bytes.Length);
-        }
-    }
-
-    public class ReportViewer : Control
-    {
-        private LocalReport localReport = new LocalReport();
-
-        public ReportViewer()
-        {
-            this.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer |
-                ControlStyles.ResizeRedraw | ControlStyles.UserPaint, true);
-            this.BackColor = Color.Gray;
-        }
-
-        public LocalReport LocalReport
-        {
-            get { return this.localReport; }
-        }
-
-        public void RefreshReport()
-        {
-            this.Invalidate();
-        }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            float escala = Math.Min((this.ClientSize.Width - 20f) / 595f, (this.ClientSize.Height - 20f) / 842f);
-            if (escala <= 0) return;
-            RectangleF folha = new RectangleF((this.ClientSize.Width - 595f * escala) / 2, 10f, 595f * escala, 842f * escala);
-            e.Graphics.FillRectangle(Brushes.White, folha);
-            this.localReport.DesenharPagina(e.Graphics, folha);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Microsoft.Reporting.WinForms;
 using Xunit;
 
 namespace NF_e.Testes
@@ -40,9 +39,8 @@ namespace NF_e.Testes
             Assert.Contains("<nfeProc", copia);
 
             DANFE danfe = new DANFE(Apoio.Campo<TextBox>(form, "txtNFeAssinada").Text, 1, 1, Apoio.Campo<string>(form, "pathBackup"), Apoio.Campo<string>(form, "urlBackup"));
-            string protocolo = danfe.RelatorioDANFE.ObterParametros().Single(p => p.Name == "ProtocoloAutorizacao").Values[0];
             string nProt = copia.Split(new[] { "<nProt>" }, 0)[1].Substring(0, 15);
-            Assert.StartsWith(nProt + " ", protocolo);
+            Assert.Contains("ProtocoloAutorizacao: " + nProt + " ", DanfeTestes.Texto(danfe.RelatorioDANFE));
             form.Close();
         }
 
