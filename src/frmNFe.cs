@@ -806,6 +806,7 @@ namespace NF_e
                 message.Attachments.Add(new Attachment(nomeArquivo));
 
             clienteSmtp.SendCompleted += new SendCompletedEventHandler(frmNFe_SendCompletedCallback);
+            clienteSmtp.SendCompleted += delegate { message.Dispose(); clienteSmtp.Dispose(); };
             // The token "number-series" comes back in frmNFe_SendCompletedCallback to name the
             // note in the log.
             clienteSmtp.SendAsync(message, string.Format("{0}-{1}", numeroNF, serie));
@@ -1280,10 +1281,11 @@ namespace NF_e
             string pathEnvLot = this.DiretorioSaida + CPFCNPJ + idLote + "-env-lot.xml";
             string pathRecibo = this.DiretorioResultado + CPFCNPJ + idLote + "-rec.xml";
             bool processar = false;
+            bool reciboSalvo = File.Exists(pathRecibo);
 
             // A saved receipt file means an earlier run already sent this batch. Only the return
             // query is repeated, so a resend cannot submit the same NF-e twice.
-            if (File.Exists(pathRecibo))
+            if (reciboSalvo)
             {
                 AmbienteAlterado("Esta NF-e já foi enviada para a SEFAZ. Apenas o processamento de retorno será realizado.");
                 processar = true;
@@ -1324,10 +1326,10 @@ namespace NF_e
 
                 XmlDocument XMLResultado = new XmlDocument();
 
-                // XMLResultado is null when the send step was skipped because a receipt file
-                // already existed. In that case the receipt is reloaded from pathRecibo so nRec
-                // and tpAmb can still be read.
-                if (NFe.TransmitirXML.XMLResultado == null)
+                // When the send step was skipped because a receipt file already existed,
+                // XMLResultado is null or holds another NF-e's receipt, so the receipt is
+                // reloaded from pathRecibo for nRec and tpAmb.
+                if (reciboSalvo)
                     XMLResultado.Load(pathRecibo);
                 else
                     XMLResultado = NFe.TransmitirXML.XMLResultado;

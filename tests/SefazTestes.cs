@@ -36,9 +36,12 @@ namespace NF_e.Testes
             Assert.Equal("100", backup.GetElementsByTagName("cStat").Item(0).InnerText);
             Assert.True(Apoio.Campo<Button>(form, "btnImprimir").Enabled);
 
-            // In a new session (no batch sent yet) with the receipt saved, only the return is asked for.
+            // After another note is sent in the same session, this one with its receipt saved asks
+            // only for its own return.
             File.Delete(proRec);
-            typeof(NFe.TransmitirXML).GetProperty("XMLResultado").SetValue(null, null);
+            Assert.True(Apoio.Assinar(form, Apoio.CriarNFe(23, extras: Backup)));
+            Apoio.Transmitir(form);
+            Apoio.Campo<TextBox>(form, "txtNFeAssinada").Text = "/tmp/NF-e/Saida/nfe20.xml";
             Apoio.Chamar(form, "TransmitirXML");
             Assert.Contains("Apenas o processamento de retorno será realizado.", Apoio.Log(form));
             Assert.True(File.Exists(proRec));
