@@ -92,8 +92,8 @@ namespace NF_e
                 string[] todosPedidosAutorizados = Directory.GetFiles(caminhoTodasNotasAutorizadas, "*.xml");
                 if (todosPedidosAutorizados.Length > 0)
                 {
-                    // Keys are "series-cNF" and sort as text, so the walks below visit one series
-                    // at a time. A repeated series and cNF pair makes Add throw.
+                    // Keys are "series-nNF", nNF padded to nine digits so that within a series they
+                    // sort as text in number order. A repeated series and nNF pair makes Add throw.
                     SortedList<string, string> todasNotasEntrada = new SortedList<string, string>();
                     SortedList<string, string> todasNotasSaida = new SortedList<string, string>();
 
@@ -114,11 +114,11 @@ namespace NF_e
                             string tipoOperacao = xmlDocument.GetElementsByTagName("tpNF").Item(0).InnerText;
                             if (tipoOperacao == "0")
                             {
-                                todasNotasEntrada.Add(String.Format("{0}-{1}", serie, cNF), nNF);
+                                todasNotasEntrada.Add(String.Format("{0}-{1}", serie, nNF.PadLeft(9, '0')), nNF);
                             }
                             else
                             {
-                                todasNotasSaida.Add(String.Format("{0}-{1}", serie, cNF), nNF);
+                                todasNotasSaida.Add(String.Format("{0}-{1}", serie, nNF.PadLeft(9, '0')), nNF);
                             }
                         }
                     }
@@ -140,9 +140,9 @@ namespace NF_e
                         // Per series the counter holds the next expected number, starting at 1.
                         // Each number from the counter up to this nNF is listed as missing
                         // ("number-series"). For example, series 1 with nNF 1, 2, 5 lists "3-1"
-                        // and "4-1" and leaves the counter at 6. The loop relies on each series'
-                        // nNF values arriving in ascending order.
-                        while (todasNotasEntradaCount[serie] != Convert.ToInt32(nfeEntrada.Value))
+                        // and "4-1" and leaves the counter at 6. Each series' nNF values arrive in
+                        // ascending order.
+                        while (todasNotasEntradaCount[serie] < Convert.ToInt32(nfeEntrada.Value))
                         {
                             lstNotaFiscalEntrada.Items.Add(String.Format("{0}-{1}", todasNotasEntradaCount[serie], serie));
                             todasNotasEntradaCount[serie]++;
@@ -166,7 +166,7 @@ namespace NF_e
 
                         // Same per-series gap walk as the incoming list, applied to the outgoing
                         // invoices.
-                        while (todasNotasSaidaCount[serie] != Convert.ToInt32(nfeSaida.Value))
+                        while (todasNotasSaidaCount[serie] < Convert.ToInt32(nfeSaida.Value))
                         {
                             lstNotaFiscalSaida.Items.Add(String.Format("{0}-{1}", todasNotasSaidaCount[serie], serie));
                             todasNotasSaidaCount[serie]++;

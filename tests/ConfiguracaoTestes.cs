@@ -50,8 +50,9 @@ namespace NF_e.Testes
             form.Close();
 
             Directory.CreateDirectory("/tmp/NF-e/Backup");
-            foreach (int numero in new[] { 1, 2, 5 })
-                Apoio.CriarNFeProc(Apoio.CriarNFe(numero, cNF: numero.ToString("00000000")), "/tmp/NF-e/Backup");
+            // The random cNF does not follow nNF.
+            foreach (int numero in new[] { 1, 2, 5, 10 })
+                Apoio.CriarNFeProc(Apoio.CriarNFe(numero, cNF: (90 - numero).ToString("00000000")), "/tmp/NF-e/Backup");
             Utilidades.SalvarConfiguracao(new DadosConfiguracao { _DadosConfiguracao = { new DadosConfiguracao._DadosConfiguracaoRow { Apelido = "Matriz", CaminhoBackup = "/tmp/NF-e/Backup" } } });
             form = Apoio.NovoFormulario();
             Apoio.Campo<ComboBox>(form, "cpoSelecaoConfiguracao").SelectedItem = "Matriz";
@@ -64,7 +65,7 @@ namespace NF_e.Testes
 
             Apoio.Chamar(form, "mnuPendencias_Click", null, null);
 
-            Assert.Equal(new object[] { "3-1", "4-1" }, faltam);
+            Assert.Equal(new object[] { "3-1", "4-1", "6-1", "7-1", "8-1", "9-1" }, faltam);
             form.Close();
         }
     }
