@@ -240,6 +240,7 @@ namespace NF_e
             
             System.Drawing.Image image = NFe.Code128C.CriarImagemCodigoBarra(chaveAcesso);
             image.Save(Environment.CurrentDirectory + "\\CodigoBarra.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+            image.Dispose();
             _report = new LocalReport();
             //Quantidade de parâmetros "nulos", que não estão no arquivo XML
             int quantidadeParametrosNulos = 2;
@@ -294,6 +295,7 @@ namespace NF_e
 
                     System.Drawing.Image imagem = NFe.Code128C.CriarImagemCodigoBarra(composicaoDA);
                     imagem.Save(Environment.CurrentDirectory + "\\CodigoBarraDA.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                    imagem.Dispose();
 
                     _report.ReportEmbeddedResource = "NF-e.DANFEContingencia.rdlc";
                     _report.ReportPath = "DANFEContingencia.rdlc";
@@ -327,6 +329,7 @@ namespace NF_e
 
                     System.Drawing.Image imagem = NFe.Code128C.CriarImagemCodigoBarra(composicaoDA);
                     imagem.Save(Environment.CurrentDirectory + "\\CodigoBarraDA.jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
+                    imagem.Dispose();
 
                     _report.ReportEmbeddedResource = "NF-e.DANFE2Contingencia.rdlc";
                     _report.ReportPath = "DANFE2Contingencia.rdlc";
@@ -924,6 +927,8 @@ namespace NF_e
                             }
                             break;
                         case "vol":
+                            // The DANFE has one set of volume fields: only the first vol group fills them.
+                            if (node != item["vol"]) break;
                             foreach (XmlNode node2 in node.ChildNodes)
                             {
                                 switch (node2.Name)

@@ -72,6 +72,8 @@ namespace NF_e.Testes
         public void ImprimirDanfeAutorizadaGeraPdfComChaveCNPJETotais()
         {
             frmNFe form = NotaComBackup(70);
+            // A second volume group: the DANFE's one set of volume fields shows the first.
+            File.WriteAllText("/tmp/NF-e/Saida/nfe70.xml", File.ReadAllText("/tmp/NF-e/Saida/nfe70.xml").Replace("</vol>", "</vol><vol><qVol>3</qVol><esp>PALETE</esp></vol>"));
             FolhaA4ComAPagina(Impresso(() => Apoio.Chamar(form, "btnImprimir_Click", null, null)));
             string texto = Texto(new DANFE("/tmp/NF-e/Saida/nfe70.xml", 1, 1, Apoio.Campo<string>(form, "pathBackup"), Apoio.Campo<string>(form, "urlBackup")).RelatorioDANFE);
 
@@ -80,6 +82,8 @@ namespace NF_e.Testes
             Assert.Contains("11.222.333/0001-81", texto);
             Assert.Contains("ValorTotalNota: 10,00", texto);
             Assert.Contains("135260000000001 14/12/2026 10:20:30", texto);
+            Assert.Contains("CAIXA", texto);
+            Assert.DoesNotContain("PALETE", texto);
             form.Close();
         }
 
