@@ -266,9 +266,9 @@ namespace NF_e
                 _report.ReportPath = "DANFE.rdlc";
 
                 // Chooses the contingency layout when either the caller asked for contingency or
-                // the XML's tpEmis is not "1". The same condition appears at 289 and 329 and must
-                // stay identical in all three places, or the array size and the parameters added
-                // will disagree.
+                // the XML's tpEmis is not "1". The same condition appears for the later pages and
+                // before ImagemCodigoBarraDA below and must stay identical in all three places, or
+                // the array size and the parameters added will disagree.
                 if (formaEmissao != "1" || documento.GetElementsByTagName("tpEmis").Item(0).InnerText != "1")
                 {
                     //Incrementar a quantidade de parâmetros nulos
@@ -347,7 +347,7 @@ namespace NF_e
             int cont = 0;
             foreach (string key in parametros.Keys)
             {
-                _parameters[cont++] = new ReportParameter(key, (string)parametros[key]);
+                _parameters[cont++] = new ReportParameter(key, parametros[key]);
             }
 
             // A logo file named after the issuer CNPJ is preferred; otherwise the generic logo.jpg
