@@ -192,7 +192,7 @@ namespace NF_e
             this.mnuImprimirDANFEContingencia.Name = "mnuImprimirDANFEContingencia";
             this.mnuImprimirDANFEContingencia.Size = new System.Drawing.Size(291, 22);
             this.mnuImprimirDANFEContingencia.Text = "Imprimir DANFE Contingência";
-            this.mnuImprimirDANFEContingencia.Click += new System.EventHandler(this.mnuImprimirDANFEContigencia_Click);
+            this.mnuImprimirDANFEContingencia.Click += new System.EventHandler(this.mnuImprimirDANFEContingencia_Click);
             // 
             // mnuReimprimirDANFE
             // 

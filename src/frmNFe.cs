@@ -628,8 +628,7 @@ namespace NF_e
         /// </summary>
         private void ConfigurarModoSelecaoNFe()
         {
-            bool usaDownload = false;
-            usaDownload = Utilidades.UsaDownloadNFe;
+            bool usaDownload = Utilidades.UsaDownloadNFe;
 
             cpoNumeroNF.Visible = usaDownload;
             cpoSerieNF.Visible = usaDownload;
@@ -1716,7 +1715,7 @@ namespace NF_e
 
         private void mnuAumentar_Click(object sender, EventArgs e)
         {
-            txtLog.Font = new Font(txtLog.Font.FontFamily, ((float)(txtLog.Font.Size + 1)));
+            txtLog.Font = new Font(txtLog.Font.FontFamily, txtLog.Font.Size + 1);
         }
 
         private void mnuBackupNFeAutorizada_Click(object sender, EventArgs e)
@@ -1963,10 +1962,10 @@ namespace NF_e
 
         private void mnuDiminuir_Click(object sender, EventArgs e)
         {
-            txtLog.Font = new Font(txtLog.Font.FontFamily, ((float)(txtLog.Font.Size - 1)));
+            txtLog.Font = new Font(txtLog.Font.FontFamily, txtLog.Font.Size - 1);
         }
 
-        private void mnuImprimirDANFEContigencia_Click(object sender, EventArgs e)
+        private void mnuImprimirDANFEContingencia_Click(object sender, EventArgs e)
         {
             if (txtNFeAssinada.Text == string.Empty)
             {

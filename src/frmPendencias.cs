@@ -107,7 +107,6 @@ namespace NF_e
                         // incoming, and any other value is outgoing.
                         if (xmlDocument.GetElementsByTagName("protNFe").Count > 0 && xmlDocument.GetElementsByTagName("nProt").Count > 0)
                         {
-                            string cNF = xmlDocument.GetElementsByTagName("cNF").Item(0).InnerText;
                             string nNF = xmlDocument.GetElementsByTagName("nNF").Item(0).InnerText;
                             string serie = xmlDocument.GetElementsByTagName("serie").Item(0).InnerText;
 

@@ -83,7 +83,7 @@ namespace NF_e.Testes
             Assert.Contains("O backup da NF-e não será realizado.", Apoio.Log(form));
             Apoio.Chamar(form, "mnuBackupNFeCancelada_Click", null, null);
             Assert.Contains("O backup da NF-e cancelada não será realizado.", Apoio.Log(form));
-            Apoio.Chamar(form, "mnuImprimirDANFEContigencia_Click", null, null);
+            Apoio.Chamar(form, "mnuImprimirDANFEContingencia_Click", null, null);
             Assert.Contains("A impressão do DANFE de contingência não será realizada.", Apoio.Log(form));
             Assert.Empty(Directory.GetFiles("/tmp/NF-e/Resultado"));
 
